@@ -8,11 +8,7 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.Runtime.Serialization.Json;
 using nfse_envio_evrador;
-using nfse_consulta_lote;
-using nfse_consulta_nota;
 using nfse_cancela_evrador;
-using nfse_resposta_consulta_loterps;
-using nfse_resposta_Consultanfserps;
 using nfsecomum;
 using Funcoes;
 
@@ -397,6 +393,7 @@ namespace plugins
 
             // Local da Prestação
             string nmmunicipio = "";
+            plugin_evrador.Municipios.CarregaMunicipios();
             jsonEnvio.Local_prestacao = plugin_evrador.Municipios.Pesquisa(nmmunicipio, servico.CodigoMunicipio.ToString());
 
             // -----------------Natureza da Operação
