@@ -57,10 +57,12 @@ namespace tests
         [Theory]
         [InlineData(1, "75.00")]
         [InlineData(2, "0.00")]
-        public void IssRetido_da_o_valor_da_retencao(sbyte issRetido, string retencao)
+        public void IssRetido_da_o_codigo_e_o_valor_da_retencao(sbyte issRetido, string retencao)
         {
             Servico.IssRetido = issRetido;
-            Assert.Equal(retencao, plugin.ConverteEnviarLoteRpsEnvio(envio).Valor_retencao_iss);
+            Envio_evrador json = plugin.ConverteEnviarLoteRpsEnvio(envio);
+            Assert.Equal(retencao, json.Valor_retencao_iss);
+            Assert.Contains("<IssRetido>" + issRetido + "</IssRetido>", plugin.RetornaDadosXml(json));
         }
 
         [Fact]

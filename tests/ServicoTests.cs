@@ -25,21 +25,22 @@ namespace tests
             servidor.Para();
         }
 
-        private void IniciaServidor()
+        private void IniciaServidor(string token = "token-teste")
         {
             TcpListener livre = new TcpListener(IPAddress.Loopback, 0);
             livre.Start();
             int porta = ((IPEndPoint)livre.LocalEndpoint).Port;
             livre.Stop();
-            servidor = new ServidorNfse(porta, "token-teste");
+            servidor = new ServidorNfse(porta, token);
             servidor.Inicia();
             url = "http://127.0.0.1:" + porta + "/tributacao";
         }
 
-        private string Envia(string numeroRps)
+        private string Envia(string numeroRps, string tomador = "Cliente Exemplo Ltda")
         {
             BeltaroEnviarLoteRpsEnvio envio = Amostras.Le<BeltaroEnviarLoteRpsEnvio>("envio.xml");
             envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = numeroRps;
+            envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Tomador.RazaoSocial = tomador;
             string resposta = "";
             plugin.BeltaroEnviarLoteRps(envio, url, null, ref resposta);
             return resposta;
@@ -78,6 +79,7 @@ namespace tests
             string resposta = Envia("15");
             Assert.Contains("<NumeroLote>15</NumeroLote>", resposta);
             Assert.Contains("<Protocolo>15.A.1</Protocolo>", resposta);
+            Assert.Contains("<Protocolo>16.A.1</Protocolo>", Envia("16", "Silva & Filhos 100% + Cia"));
         }
 
         [Fact]
@@ -113,6 +115,30 @@ namespace tests
         {
             Envia("15");
             Assert.Contains("<ListaMensagemRetorno><MensagemRetorno><Codigo>E91</Codigo><Mensagem>Erro:RPS 15 ja recebido</Mensagem>", Envia("15"));
+        }
+
+        [Fact]
+        public void Chave_recusada_com_status_de_erro_devolve_a_mensagem_do_servico()
+        {
+            Envia("15");
+            servidor.Para();
+            IniciaServidor("outra-chave");
+
+            Assert.Contains("<Mensagem>Erro:Token de acesso invalido</Mensagem>", Envia("16"));
+            Assert.Contains("<Mensagem>\"mensagem\":\"Token de acesso invalido\"</Mensagem>", ConsultaRps("15"));
+        }
+
+        [Fact]
+        public void Servico_fora_do_ar_devolve_o_erro_de_transmissao()
+        {
+            Envia("15");
+            servidor.Para();
+
+            string mensagem = "<Mensagem>[^<]*\\(127\\.0\\.0\\.1:\\d+\\)</Mensagem>";
+            Assert.Matches("<ListaMensagemRetorno><MensagemRetorno><Codigo>E90</Codigo>" + mensagem, Envia("16"));
+            Assert.Matches(mensagem, ConsultaLote("15.A.1"));
+            Assert.Matches(mensagem, ConsultaRps("15"));
+            Assert.Matches(mensagem, Cancela("1"));
         }
 
         [Fact]

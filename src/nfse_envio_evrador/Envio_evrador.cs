@@ -55,6 +55,8 @@ namespace nfse_envio_evrador {
         [DataMember]
         private string valor_retencao_iss;
         [DataMember]
+        private string iss_retido = "";
+        [DataMember]
         private string base_calculo;
         [DataMember]
         private string valor_deducoes;
@@ -338,6 +340,10 @@ namespace nfse_envio_evrador {
         public string Valor_retencao_iss {
             get { return valor_retencao_iss; }
             set { valor_retencao_iss = value; }
+        }
+        public string Iss_retido {
+            get { return iss_retido; }
+            set { iss_retido = value; }
         }
         public string Base_calculo {
             get { return base_calculo; }

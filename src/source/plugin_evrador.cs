@@ -119,7 +119,7 @@ namespace plugins
                 string[] resposta_parse = retorno.Split(',');
                 string nmmensagem = "";
                 string listaMensagemRetorno = "";
-                for (int i = 1; i < resposta_parse.Length; i++)
+                for (int i = resposta_parse.Length > 1 ? 1 : 0; i < resposta_parse.Length; i++)
                 {
                     nmmensagem = resposta_parse[i].ToString();
                     nmmensagem = nmmensagem.Replace("{", "").Replace("}", "").Replace("dados", "Erro");
@@ -189,7 +189,7 @@ namespace plugins
             {
                 string[] resposta_parse = retorno.Split(',');
                 string nmCodigoErro = resposta_parse[0].ToString();
-                string nmmensagem = resposta_parse[1].ToString();
+                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0].ToString();
                 nmmensagem = nmmensagem.Replace("{", "").Replace("}", "").Replace("]", "");
                 nmCodigoErro = nmCodigoErro.Replace("{\"erros\":[{", "");
 
@@ -263,7 +263,7 @@ namespace plugins
             {
                 string[] resposta_parse = retorno.Split(',');
                 string nmCodigoErro = resposta_parse[0].ToString();
-                string nmmensagem = resposta_parse[1].ToString();
+                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0].ToString();
                 nmmensagem = nmmensagem.Replace("{", "").Replace("}", "").Replace("]", "");
                 nmCodigoErro = nmCodigoErro.Replace("{\"erros\":[{", "");
 
@@ -316,7 +316,7 @@ namespace plugins
             {
                 string[] resposta_parse = retorno.Split(',');
                 string nmCodigoErro = resposta_parse[0].ToString();
-                string nmmensagem = resposta_parse[1].ToString();
+                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0].ToString();
                 nmmensagem = nmmensagem.Replace("{", "").Replace("}", "").Replace("]", "");
                 nmCodigoErro = nmCodigoErro.Replace("{\"erros\":[{", "");
 
@@ -434,6 +434,7 @@ namespace plugins
             jsonEnvio.Aliquota = valores.Aliquota.ToString().Replace(",", ".");
 
             jsonEnvio.Item_lista_servico = servico.ItemListaServico.ToString();
+            jsonEnvio.Iss_retido = servico.IssRetido.ToString();
             if (servico.IssRetido == 1)
             {
                 jsonEnvio.Valor_retencao_iss = valores.ValorIss.ToString().Replace(",", ".");
@@ -672,7 +673,7 @@ namespace plugins
                             "<ValorInss>" + xml.Valor_inss + "</ValorInss>" +
                            "<ValorIr>" + xml.Valor_irrf + "</ValorIr>" +
                             "<ValorCsll>" + xml.Valor_csll + "</ValorCsll>" +
-                            "<IssRetido>" + xml.Valor_retencao_iss + "</IssRetido>" +
+                            "<IssRetido>" + xml.Iss_retido + "</IssRetido>" +
                             "<ValorIss>" + xml.Valor_iss + "</ValorIss>" +
                             "<OutrasRetencoes>" + xml.Outras_retencoes + "</OutrasRetencoes>" +
                             "<BaseCalculo>" + xml.Base_calculo + "</BaseCalculo>" +
@@ -680,7 +681,7 @@ namespace plugins
                             "</Valores>" +
                             "<ItemListaServico>" + xml.Item_lista_servico + "</ItemListaServico>" +
                             "<CodigoCnae>" + xml.Cnae + "</CodigoCnae>" +
-                            "<Discriminacao>" + xml.Discriminacao + "</Discriminacao>" +
+                            "<Discriminacao>" + System.Security.SecurityElement.Escape(xml.Discriminacao) + "</Discriminacao>" +
                             "<CodigoMunicipio>" + xml.Codigo_municipio_prestador + "</CodigoMunicipio>" +
                             //OBS: a tagm cTribNac, tribIssqn e pImunidade devem vir depois das tags de Cnae, Discriminacao e Codigo Municipio
                             (!string.IsNullOrEmpty(xml.C_trib_nac) ? "<cTribNac>" + xml.C_trib_nac + "</cTribNac>" : "") +
@@ -702,12 +703,12 @@ namespace plugins
                             "</CpfCnpj>" +
                             "<InscricaoMunicipal/>" +
                             "</IdentificacaoTomador>" +
-                            "<RazaoSocial>" + xml.Tomador_nome + "</RazaoSocial>" +
+                            "<RazaoSocial>" + System.Security.SecurityElement.Escape(xml.Tomador_nome) + "</RazaoSocial>" +
                             "<Endereco>" +
-                            "<Endereco>" + xml.Tomador_logradouro + "</Endereco>" +
-                            "<Numero>" + xml.Tomador_numero + "</Numero>" +
-                            "<Complemento>" + xml.Tomador_complemento + "</Complemento>" +
-                            "<Bairro>" + xml.Tomador_bairro + "</Bairro>" +
+                            "<Endereco>" + System.Security.SecurityElement.Escape(xml.Tomador_logradouro) + "</Endereco>" +
+                            "<Numero>" + System.Security.SecurityElement.Escape(xml.Tomador_numero) + "</Numero>" +
+                            "<Complemento>" + System.Security.SecurityElement.Escape(xml.Tomador_complemento) + "</Complemento>" +
+                            "<Bairro>" + System.Security.SecurityElement.Escape(xml.Tomador_bairro) + "</Bairro>" +
                             "<CodigoMunicipio>" + xml.Tomador_municipio + "</CodigoMunicipio>" +
                             "<Uf>" + xml.Tomador_uf + "</Uf>" +
                             "<Cep>" + xml.Tomador_cep + "</Cep>" +
@@ -744,7 +745,7 @@ namespace plugins
                 switch (operacao)
                 {
                     case "BeltaroEnviarLoteRps":
-                        metodoCharp = "xml=" + dadosParametro;
+                        metodoCharp = "xml=" + WebUtility.UrlEncode(dadosParametro);
                         break;
 
                     case "BeltaroConsultarLoteRps":
@@ -796,6 +797,9 @@ namespace plugins
             catch (System.Exception ex)
             {
                 nfsecomum.Log.WriteLine("WebException: " + ex.Message);
+                WebException wex = ex as WebException;
+                if (wex != null && wex.Response != null)
+                    return new StreamReader(wex.Response.GetResponseStream()).ReadToEnd();
                 return (ex.Message);
             }
         }

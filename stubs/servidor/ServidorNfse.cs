@@ -1,6 +1,6 @@
 // Stand-in for the provider's NFS-e web service (RecepcionarLoteRps.rule, ConsultarNfsePorRps.rule, CancelarNfse.rule),
 // which can't be had here. It keeps in memory the notes it issues for the RPS it receives and answers in the JSON forms
-// the plug-in reads. Start: dotnet run --project stubs/servidor -- <porta> <token>  (listens on 127.0.0.1 only, any path prefix).
+// the plug-in reads (a wrong key with HTTP 401), from URL-encoded form fields. Start: dotnet run --project stubs/servidor -- <porta> <token>  (listens on 127.0.0.1 only, any path prefix).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,7 +71,7 @@ namespace servidor
                 string corpo = new StreamReader(contexto.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 string resposta = Responde(contexto.Request.Url.AbsolutePath, contexto.Request.Headers["Authorization"], corpo);
                 byte[] dados = Encoding.UTF8.GetBytes(resposta ?? "");
-                contexto.Response.StatusCode = resposta == null ? 404 : 200;
+                contexto.Response.StatusCode = resposta == null ? 404 : contexto.Request.Headers["Authorization"] != token ? 401 : 200;
                 contexto.Response.ContentType = "application/json; charset=utf-8";
                 contexto.Response.OutputStream.Write(dados, 0, dados.Length);
                 contexto.Response.Close();
@@ -86,19 +86,20 @@ namespace servidor
                 return null;
             if (autorizacao != token)
                 return envio ? ErroEnvio("Token de acesso invalido") : Erro("E401", "Token de acesso invalido");
-            if (envio)
-                return Recepciona(corpo);
             Dictionary<string, string> campos = corpo.Split('&').Select(p => p.Split(new[] { '=' }, 2))
-                .Where(p => p.Length == 2).GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.First()[1].Trim('"'));
+                .Where(p => p.Length == 2).GroupBy(p => p[0]).ToDictionary(g => g.Key, g => WebUtility.UrlDecode(g.First()[1]).Trim('"'));
+            if (envio)
+                return Recepciona(campos);
             return consulta ? Consulta(campos) : Cancela(campos);
         }
 
-        private string Recepciona(string corpo)
+        private string Recepciona(Dictionary<string, string> campos)
         {
             XDocument lote;
+            string xml;
             try
             {
-                lote = XDocument.Parse(corpo.StartsWith("xml=") ? corpo.Substring(4) : "");
+                lote = XDocument.Parse(campos.TryGetValue("xml", out xml) ? xml : "");
             }
             catch (System.Xml.XmlException)
             {
