@@ -242,13 +242,13 @@ namespace plugins
             retorno = Transmite(url, certificado, "BeltaroConsultarNfseRps", token, xmlString);
             nfsecomum.Log.WriteLine("RESPOSTA\r\n" + retorno);
 
-            int poq1 = retorno.IndexOf("\"numeroNota\":");
-            string poq = "";
-            if (poq1 >= 0)
+            int inicioNota = retorno.IndexOf("\"numeroNota\":");
+            string numeroNota = "";
+            if (inicioNota >= 0)
             {
-                poq = retorno.Substring(poq1);
-                int po2 = poq.LastIndexOf(",\"naturezaPrestacao\":") + 21;
-                poq = po2 - 13 - 21 >= 0 ? poq.Substring(13, po2 - 13 - 21) : "";
+                numeroNota = retorno.Substring(inicioNota);
+                int fimNota = numeroNota.LastIndexOf(",\"naturezaPrestacao\":") + 21;
+                numeroNota = fimNota - 13 - 21 >= 0 ? numeroNota.Substring(13, fimNota - 13 - 21) : "";
             }
 
 
@@ -256,7 +256,7 @@ namespace plugins
             if (retorno.Contains("\"nota\":"))
             {
                 resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><CompNfse><Nfse><InfNfse><Numero>"
-                    + poq + "</Numero><CodigoVerificacao>" + poq + "</CodigoVerificacao><DataEmissao>" + dataEmissao + "</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numeroRps + "</Numero><Serie>" + serieRps + "</Serie><Tipo>" +
+                    + numeroNota + "</Numero><CodigoVerificacao>" + numeroNota + "</CodigoVerificacao><DataEmissao>" + dataEmissao + "</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numeroRps + "</Numero><Serie>" + serieRps + "</Serie><Tipo>" +
                     tipoRps + "</Tipo></IdentificacaoRps><DataEmissao>" + dataEmissao + "</DataEmissao> <Status>0</Status></Rps><Competencia>" + dataEmissao + "</Competencia></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ConsultarNfseRpsResposta>";
             }
             else
@@ -741,29 +741,29 @@ namespace plugins
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 //O método será definido dependendo da operação
-                string metodoCharp = "";
+                string corpo = "";
                 switch (operacao)
                 {
                     case "BeltaroEnviarLoteRps":
-                        metodoCharp = "xml=" + WebUtility.UrlEncode(dadosParametro);
+                        corpo = "xml=" + WebUtility.UrlEncode(dadosParametro);
                         break;
 
                     case "BeltaroConsultarLoteRps":
-                        metodoCharp = "numeroRPS=" + dadosParametro;
+                        corpo = "numeroRPS=" + dadosParametro;
                         break;
 
                     case "BeltaroConsultarNfseRps":
-                        metodoCharp = "numeroRPS=" + dadosParametro;
+                        corpo = "numeroRPS=" + dadosParametro;
                         break;
 
                     case "BeltaroCancelarNfse":
-                        metodoCharp = dadosParametro;
+                        corpo = dadosParametro;
                         break;
 
                 }
 
 
-                byte[] data = UTF8Encoding.UTF8.GetBytes(metodoCharp);
+                byte[] data = UTF8Encoding.UTF8.GetBytes(corpo);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "POST";
@@ -874,9 +874,9 @@ namespace plugins
             {
                 try
                 {
-                    int pointeiro = 0;
-                    int.TryParse(psnumero.Substring(4), out pointeiro);
-                    return pointeiro.ToString();
+                    int numero = 0;
+                    int.TryParse(psnumero.Substring(4), out numero);
+                    return numero.ToString();
                 }
                 catch
                 {
