@@ -53,7 +53,7 @@ namespace plugins
 
         public void BeltaroEnviarLoteRps(BeltaroEnviarLoteRpsEnvio envio, string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificado, ref string resposta)
         {
-            nfsecomum.Log.WriteLine("plugin_evrador BeltaroEnviarLoteRps v6 26/01/2026");
+            nfsecomum.Log.WriteLine("plugin_evrador BeltaroEnviarLoteRps " + VERSAO);
             
             nfse_envio_evrador.Envio_evrador json = ConverteEnviarLoteRpsEnvio(envio);
             string jsonString = ConverteObjectParaJSon(json);
@@ -135,12 +135,12 @@ namespace plugins
 
         public void BeltaroEnviarLoteRpsSincrono(BeltaroEnviarLoteRpsEnvio envio, string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificado, int tentativas, int intervalo, ref string resposta)
         {
-            nfsecomum.Log.WriteLine("plugin_evrador BeltaroEnviarLoteRpsSincrono - Operação não implementadav6 26/01/2026");
+            nfsecomum.Log.WriteLine("plugin_evrador BeltaroEnviarLoteRpsSincrono - Operação não implementada" + VERSAO);
         }
 
         public void BeltaroConsultarLoteRps(BeltaroConsultarLoteRpsEnvio envio, string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificado, ref string resposta)
         {
-            nfsecomum.Log.WriteLine("plugin_evrador BeltaroConsultarLoteRps v6 26/01/2026");
+            nfsecomum.Log.WriteLine("plugin_evrador BeltaroConsultarLoteRps " + VERSAO);
             if (!envio.Ambiente.Equals("p"))
             {
                 url = url + "/ConsultarNfsePorRps.rule?sys=TRB";
@@ -201,7 +201,7 @@ namespace plugins
 
         public void BeltaroConsultarNfseRps(BeltaroConsultarNfseRpsEnvio envio, string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificado, ref string resposta)
         {
-            nfsecomum.Log.WriteLine("plugin_evrador BeltaroConsultarNfseRps v6 26/01/2026");
+            nfsecomum.Log.WriteLine("plugin_evrador BeltaroConsultarNfseRps " + VERSAO);
             if (!envio.Ambiente.Equals("p"))
             {
                 url = url + "/ConsultarNfsePorRps.rule?sys=TRB";
@@ -274,12 +274,12 @@ namespace plugins
 
         public void BeltaroConsultarNfse(BeltaroConsultarNfseEnvio envio, string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificado, ref string resposta)
         {
-            nfsecomum.Log.WriteLine("plugin_evrador BeltaroConsultarNfse - Operação nao implementada v6 26/01/2026");
+            nfsecomum.Log.WriteLine("plugin_evrador BeltaroConsultarNfse - Operação nao implementada " + VERSAO);
         }
 
         public void BeltaroCancelarNfse(BeltaroCancelarNfseEnvio envio, string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificado, ref string resposta)
         {
-            nfsecomum.Log.WriteLine("plugin_evrador BeltaroCancelarNfse v6 26/01/2026");
+            nfsecomum.Log.WriteLine("plugin_evrador BeltaroCancelarNfse " + VERSAO);
 
             nfse_cancela_evrador.Cancela_evrador json = ConverteCancelarNfseEnvio(envio);
 
