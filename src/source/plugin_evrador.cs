@@ -121,7 +121,7 @@ namespace plugins
                 string listaMensagemRetorno = "";
                 for (int i = resposta_parse.Length > 1 ? 1 : 0; i < resposta_parse.Length; i++)
                 {
-                    nmmensagem = resposta_parse[i].ToString();
+                    nmmensagem = resposta_parse[i];
                     nmmensagem = nmmensagem.Replace("{", "").Replace("}", "").Replace("dados", "Erro");
                     nmmensagem = nmmensagem.Replace("\"", "");
 
@@ -188,8 +188,8 @@ namespace plugins
             else
             {
                 string[] resposta_parse = retorno.Split(',');
-                string nmCodigoErro = resposta_parse[0].ToString();
-                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0].ToString();
+                string nmCodigoErro = resposta_parse[0];
+                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0];
                 nmmensagem = nmmensagem.Replace("{", "").Replace("}", "").Replace("]", "");
                 nmCodigoErro = nmCodigoErro.Replace("{\"erros\":[{", "");
 
@@ -262,8 +262,8 @@ namespace plugins
             else
             {
                 string[] resposta_parse = retorno.Split(',');
-                string nmCodigoErro = resposta_parse[0].ToString();
-                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0].ToString();
+                string nmCodigoErro = resposta_parse[0];
+                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0];
                 nmmensagem = nmmensagem.Replace("{", "").Replace("}", "").Replace("]", "");
                 nmCodigoErro = nmCodigoErro.Replace("{\"erros\":[{", "");
 
@@ -315,8 +315,8 @@ namespace plugins
             else
             {
                 string[] resposta_parse = retorno.Split(',');
-                string nmCodigoErro = resposta_parse[0].ToString();
-                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0].ToString();
+                string nmCodigoErro = resposta_parse[0];
+                string nmmensagem = resposta_parse[resposta_parse.Length > 1 ? 1 : 0];
                 nmmensagem = nmmensagem.Replace("{", "").Replace("}", "").Replace("]", "");
                 nmCodigoErro = nmCodigoErro.Replace("{\"erros\":[{", "");
 
@@ -768,7 +768,7 @@ namespace plugins
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = (long)data.Length;
+                request.ContentLength = data.Length;
                 request.UserAgent = "RequisicaoWebDemo";
 
                 if ((!token.Equals("")))
@@ -786,7 +786,7 @@ namespace plugins
                     Stream stream2 = response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream2);
                     {
-                        retorno = sr.ReadToEnd().ToString();
+                        retorno = sr.ReadToEnd();
                         stream2.Close();
                         response.Close();
 
